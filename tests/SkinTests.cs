@@ -11,7 +11,7 @@ using Xunit;
 // in this one class on the example's game world, and each starts from the Auto layout.
 public class SkinTests
 {
-    const string Ammo = "ExtraSlotsAmmoHotBar", Food = "ExtraSlotsFoodHotBar", Quick = "ExtraSlotsQuickSlotsHotBar";
+    const string Ammo = ExtraSlotsSkin.AmmoBar, Food = ExtraSlotsSkin.FoodBar, Quick = ExtraSlotsSkin.QuickBar;
     static readonly Vector3[] Origins;
 
     static SkinTests()
