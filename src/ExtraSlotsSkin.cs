@@ -136,7 +136,7 @@ namespace UIReforge
             return ok;
         }
         static readonly Dictionary<Sprite, ItemDrop.ItemData> ItemsByIcon = new Dictionary<Sprite, ItemDrop.ItemData>();
-        static int itemsByIconSource = -1;
+        static int itemsByIconCount = -1;
         enum Kind { Ammo, Food, Quick }
 
         internal static void AfterUpdateIcons(HotkeyBar bar)
@@ -238,37 +238,37 @@ namespace UIReforge
                 skin.Skin.offsetMin = skin.Skin.offsetMax = Vector2.zero;
             }
             // Scale the 45 px art to the slot's actual width.
-            float bar = SlotWidthOf(skin.Skin) / 45f;
-            skin.Frame = NewImage("frame", skin.Skin, "ygg_slot", Vector2.zero, Vector2.one * 45f * bar);
+            float artScale = SlotWidthOf(skin.Skin) / 45f;
+            skin.Frame = NewImage("frame", skin.Skin, "ygg_slot", Vector2.zero, Vector2.one * 45f * artScale);
             // The marks art is 61 px against the 45 px frame, so it extends past the frame edges.
-            skin.Marks = NewImage("marks", skin.Skin, "ygg_slot_marks", Vector2.zero, Vector2.one * 61f * bar);
-            skin.Icon = NewImage("icon", skin.Skin, null, Vector2.zero, Vector2.one * 24f * bar);
+            skin.Marks = NewImage("marks", skin.Skin, "ygg_slot_marks", Vector2.zero, Vector2.one * 61f * artScale);
+            skin.Icon = NewImage("icon", skin.Skin, null, Vector2.zero, Vector2.one * 24f * artScale);
             skin.Icon.preserveAspect = true;
             skin.Tip = NewImage("tip", skin.Icon.rectTransform, "ygg_ammo_tip", Vector2.zero, Vector2.zero);
             StretchFull(skin.Tip.rectTransform);
 
             var template = go.GetComponentInChildren<TextMeshProUGUI>(true);
-            skin.Binding = NewText("binding", skin.Skin, template, 10f * bar);
+            skin.Binding = NewText("binding", skin.Skin, template, 10f * artScale);
             float foodSize = HudState.ActiveStyle == HudStyle.Chevron ? 11f
                 : HudState.ActiveStyle == HudStyle.Yggdrasil ? 10f
                 : 14f;
             skin.Amount = NewText("amount", skin.Skin, template,
-                (kind == Kind.Food ? foodSize : kind == Kind.Ammo ? 10f : 9f) * bar);
+                (kind == Kind.Food ? foodSize : kind == Kind.Ammo ? 10f : 9f) * artScale);
             if (kind == Kind.Food && HudState.ActiveStyle == HudStyle.Chevron)
                 skin.Amount.fontStyle = FontStyles.Normal;
             if (kind == Kind.Ammo)
             {
-                PlaceText(skin.Binding, new Vector2(-1f, 9.5f) * bar, new Vector2(44f, 14f) * bar, TextAlignmentOptions.Center);
-                PlaceText(skin.Amount, new Vector2(0f, -10.5f) * bar, new Vector2(44f, 14f) * bar, TextAlignmentOptions.Center);
-                Place(skin.Icon.rectTransform, new Vector2(0.5f, 0f) * bar, new Vector2(32f, 5f) * bar);
+                PlaceText(skin.Binding, new Vector2(-1f, 9.5f) * artScale, new Vector2(44f, 14f) * artScale, TextAlignmentOptions.Center);
+                PlaceText(skin.Amount, new Vector2(0f, -10.5f) * artScale, new Vector2(44f, 14f) * artScale, TextAlignmentOptions.Center);
+                Place(skin.Icon.rectTransform, new Vector2(0.5f, 0f) * artScale, new Vector2(32f, 5f) * artScale);
             }
             else
             {
-                PlaceText(skin.Binding, new Vector2(0.5f, 11.5f) * bar, new Vector2(44f, 14f) * bar, TextAlignmentOptions.Center);
-                PlaceText(skin.Amount, new Vector2(kind == Kind.Food ? -3f : 1f, -11.5f) * bar,
-                    new Vector2(42f, kind == Kind.Food ? 18f : 12f) * bar, TextAlignmentOptions.Right);
-                Place(skin.Icon.rectTransform, new Vector2(0.5f, -3.5f) * bar,
-                    (kind == Kind.Food ? 21f : 24f) * bar * Vector2.one);
+                PlaceText(skin.Binding, new Vector2(0.5f, 11.5f) * artScale, new Vector2(44f, 14f) * artScale, TextAlignmentOptions.Center);
+                PlaceText(skin.Amount, new Vector2(kind == Kind.Food ? -3f : 1f, -11.5f) * artScale,
+                    new Vector2(42f, kind == Kind.Food ? 18f : 12f) * artScale, TextAlignmentOptions.Right);
+                Place(skin.Icon.rectTransform, new Vector2(0.5f, -3.5f) * artScale,
+                    (kind == Kind.Food ? 21f : 24f) * artScale * Vector2.one);
             }
             // Drawn after the original children so the overlay sits on top of them.
             skin.Skin.SetAsLastSibling();
@@ -289,7 +289,7 @@ namespace UIReforge
             var icon = iconField.GetValue(element) as Image;
             var amount = amountField.GetValue(element) as TMP_Text;
             var marker = equipedField.GetValue(element) as GameObject;
-            bool active = usedField != null && (bool)usedField.GetValue(element);
+            bool used = usedField != null && (bool)usedField.GetValue(element);
             var bindingOld = skin.Root.transform.Find("binding")?.GetComponent<TMP_Text>();
             bool equipped = marker != null && marker.activeSelf;
 
@@ -308,10 +308,10 @@ namespace UIReforge
             skin.Binding.enabled = bindingOld != null && bindingOld.gameObject.activeInHierarchy
                 && !string.IsNullOrEmpty(bindingOld.text);
             skin.Amount.text = amount != null ? CountOnly(amount.text) : "";
-            skin.Amount.enabled = active && amount != null && amount.gameObject.activeSelf;
+            skin.Amount.enabled = used && amount != null && amount.gameObject.activeSelf;
 
             // Unused slots get no sprite, which hides the icon and skips the tint.
-            var sprite = active && icon != null && icon.gameObject.activeSelf ? icon.sprite : null;
+            var sprite = used && icon != null && icon.gameObject.activeSelf ? icon.sprite : null;
             var item = sprite != null ? FindItem(sprite) : null;
             bool arrowLike = kind == Kind.Ammo && IsArrowLike(item, sprite);
             skin.Icon.enabled = sprite != null;
@@ -335,14 +335,14 @@ namespace UIReforge
                 }
                 else
                 {
-                    var texture = kind == Kind.Food ? HudState.ResolveItemIcon(item, null) : null;
-                    skin.Icon.sprite = texture ?? sprite;
+                    var foodIcon = kind == Kind.Food ? HudState.ResolveItemIcon(item, null) : null;
+                    skin.Icon.sprite = foodIcon ?? sprite;
                     skin.Icon.preserveAspect = true;
                     skin.Icon.color = icon != null ? icon.color : Color.white;
                 }
             }
 
-            bool emptyAmmo = kind == Kind.Ammo && !active;
+            bool emptyAmmo = kind == Kind.Ammo && !used;
             // Ammo slots get a frame only when equipped or empty; food and quick slots always do.
             // A frame is never shown without its sprite.
             skin.Frame.enabled = (kind != Kind.Ammo || equipped || emptyAmmo)
@@ -498,11 +498,11 @@ namespace UIReforge
 
         static void Move(RectTransform bar, ElementSkin first, Vector3 target, float scale)
         {
-            float viewport = SlotWidthOf(first.Skin);
+            float slotWidth = SlotWidthOf(first.Skin);
             // Shrinks the bar so one slot spans 45 panel units. Example: slot width 64 and panel
             // scale 1 give 45 / 64 ≈ 0.703, so a 64-wide slot shows 45 wide. The tolerance check
             // avoids rewriting the scale on every HUD update.
-            float barScale = 45f / viewport * scale;
+            float barScale = 45f / slotWidth * scale;
             if (Mathf.Abs(bar.localScale.x - barScale) > 0.0001f)
                 bar.localScale = new Vector3(barScale, barScale, 1f);
 
@@ -549,9 +549,9 @@ namespace UIReforge
                 return null;
             // The cache is rebuilt whenever the item count differs from the last build. When
             // several items share an icon, the first one wins.
-            if (itemsByIconSource != objectDb.m_items.Count)
+            if (itemsByIconCount != objectDb.m_items.Count)
             {
-                itemsByIconSource = objectDb.m_items.Count;
+                itemsByIconCount = objectDb.m_items.Count;
                 ItemsByIcon.Clear();
                 foreach (var go in objectDb.m_items)
                 {
