@@ -55,7 +55,7 @@ namespace UIReforge
                     break;
                 case HudStyle.Yggdrasil:
                     ammo = HudState.YggAmmoStart;
-                    food = HudState.YggFoodBarStart;
+                    food = HudState.YggFoodStart;
                     break;
                 default:
                     ammo = new Vector2(377.5f, 166f);
@@ -320,7 +320,7 @@ namespace UIReforge
             {
                 // Arrows and bolts use one shared stone sprite with a tinted tip. When that sprite
                 // is not loaded, they fall back to their own icon.
-                if (arrowLike && HudState.FoodIconOverrides.TryGetValue("ygg_ammo", out var stone))
+                if (arrowLike && HudState.SpritesByName.TryGetValue("ygg_ammo", out var stone))
                 {
                     skin.Icon.sprite = stone;
                     skin.Icon.preserveAspect = false;
@@ -603,7 +603,7 @@ namespace UIReforge
             var image = new GameObject(name, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
             image.transform.SetParent(parent, false);
             Place(image.rectTransform, pos, size);
-            if (spriteKey != null && HudState.FoodIconOverrides.TryGetValue(spriteKey, out var sprite))
+            if (spriteKey != null && HudState.SpritesByName.TryGetValue(spriteKey, out var sprite))
                 image.sprite = sprite;
             image.raycastTarget = false;
             // Created disabled and with raycasts off; Dress turns it on when needed, and the

@@ -7,8 +7,8 @@ namespace UIReforge
     {
         // First ammo and food slot of the Yggdrasil panel, in panel units.
         internal static readonly Vector2 YggAmmoStart = new Vector2(340f, 176f);
-        internal static readonly Vector2 YggFoodBarStart = new Vector2(340f, 36f);
-        internal static readonly Dictionary<string, Sprite> FoodIconOverrides = new Dictionary<string, Sprite>();
+        internal static readonly Vector2 YggFoodStart = new Vector2(340f, 36f);
+        internal static readonly Dictionary<string, Sprite> SpritesByName = new Dictionary<string, Sprite>();
         internal static bool Initialized;
         internal static GameObject Panel;
 
@@ -29,7 +29,7 @@ namespace UIReforge
         internal static Sprite ResolveItemIcon(ItemDrop.ItemData item, Sprite fallback)
         {
             return item != null && item.m_dropPrefab != null
-                && FoodIconOverrides.TryGetValue(item.m_dropPrefab.name, out var sprite) ? sprite : fallback;
+                && SpritesByName.TryGetValue(item.m_dropPrefab.name, out var sprite) ? sprite : fallback;
         }
     }
 }

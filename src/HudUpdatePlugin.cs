@@ -30,7 +30,7 @@ namespace UIReforge
                 texture.LoadImage(File.ReadAllBytes(file));
                 var sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                 sprite.name = Path.GetFileNameWithoutExtension(file);
-                HudState.FoodIconOverrides[sprite.name] = sprite;
+                HudState.SpritesByName[sprite.name] = sprite;
             }
             new Harmony("uireforge").PatchAll();
         }
